@@ -1,0 +1,98 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Security.Cryptography;
+using UnityEngine;
+
+class GalvelioAESDecryption {
+    private const string Clist = "0123456789abcdefghijklmnopqrstuvwxyz";
+    private static readonly char[] Clistarr = Clist.ToCharArray();
+
+    /////////////////////////////////////////
+    private RijndaelManaged RijndaelCipher;
+    public GalvelioAESDecryption(string ivCandidateString = null) {
+        RijndaelCipher = new RijndaelManaged();
+        // 16byte IV 생성 (RijndaelManaged은 스트링에서 IV를 만드는 GetBytes가 없다)
+
+        byte[] rgb = new byte[16];
+        if (ivCandidateString == null) {
+            for (int i = 0; i < rgb.Length; i++) {
+                rgb[i] = 0;
+            }
+        } else {
+            byte[] ivCand = Encoding.ASCII.GetBytes(ivCandidateString);
+
+            int rgblen = rgb.Length;
+            int ivCandlen = ivCand.Length;
+            int idxrgb = 2;
+            int idxivCand = 0;
+            while (idxivCand < rgblen) {
+                if (idxrgb >= ivCandlen) {
+                    idxrgb = idxrgb % ivCandlen;
+                }
+                int checklen = Math.Min(ivCandlen - idxrgb, rgblen - idxivCand);
+                Array.Copy(ivCand, idxrgb, rgb, idxivCand, checklen);
+                idxrgb += checklen;
+                idxivCand += checklen;
+            }
+        }
+        RijndaelCipher.Mode = CipherMode.CBC;
+        RijndaelCipher.Padding = PaddingMode.PKCS7;// 안드로이드나 IOS와의 호환성을 위해 PKCS5대신 7
+        RijndaelCipher.IV = rgb;
+    }
+
+    /////////////////////////////////////////
+    public byte[] AESDecrypt128(byte[] Input, string skey) {
+        byte[] key = Convert.FromBase64String(skey);
+
+        RijndaelCipher.Key = key;
+
+        byte[] xBuff = Input;
+        ICryptoTransform decrypto = RijndaelCipher.CreateDecryptor();
+        MemoryStream msDecrypt = new System.IO.MemoryStream(xBuff);
+        CryptoStream csDecrypt = new CryptoStream(msDecrypt, decrypto, CryptoStreamMode.Read);
+        byte[] fromEncrypt = new byte[xBuff.Length];
+        int iNoBytes = csDecrypt.Read(fromEncrypt, 0, fromEncrypt.Length); //(*복호화 된 바이트 길이는 리턴값으로 출력*)
+
+        msDecrypt.Close();
+        csDecrypt.Close();
+
+        return fromEncrypt;
+    }
+
+    /////////////////////////////////////////
+    public static long Base36Decode(String inputString)
+    {
+        long result = 0;
+        int idx = 0;
+        for (int i = inputString.Length - 1; i >= 0; --i)
+        {
+            char c = inputString[i];
+            int pos = GalvelioAESDecryption.Clist.IndexOf(c);
+            if (pos > -1)
+            {
+                result += pos * (long)Math.Pow(GalvelioAESDecryption.Clist.Length, idx);
+            } else {
+                return -1;
+            }
+            ++idx;
+        }
+        return result;
+    }
+
+    public static String Base36Encode(UInt64 inputNumber)
+    {
+        StringBuilder sb = new StringBuilder();
+        do
+        {
+            sb.Append(GalvelioAESDecryption.Clistarr[inputNumber % (ulong)GalvelioAESDecryption.Clist.Length]);
+            inputNumber /= (ulong)GalvelioAESDecryption.Clist.Length;
+        } while (inputNumber != 0);
+        return GalvelioAESDecryption.Reverse(sb.ToString());
+    }
+    public static String Reverse(String s) {
+        char[] charArray = s.ToCharArray();
+        Array.Reverse(charArray);
+        return new String(charArray);
+    }
+}

@@ -1,0 +1,71 @@
+using UnityEngine;
+using System.Collections;
+using System;
+using System.IO;
+
+public class csTitleImageLoad : MonoBehaviour {
+	public static Texture img_Model; 
+	public static bool isFinishImageLoad;
+	public const int COUNT_PROFILE_IMAGE = 10;
+	public const int COUNT_GALLERY_IMAGE = 39;
+	public const int COUNT_THUMBNAIL_IMAGE = 39;
+	
+	private GalvelioAESDecryption pg;
+	/// <summary>
+	/// Survives scene loads so img_Model and isFinishImageLoad are still set when GameMain starts.
+	/// </summary>
+	void Awake(){
+		DontDestroyOnLoad (transform.gameObject);
+		pg = new GalvelioAESDecryption ("3456789012");
+	}
+	void Start () {
+		isFinishImageLoad = false;
+			StartCoroutine(LoadImage(PlayerPrefs.GetInt("picNum",0)));
+	}
+	
+	void Update () {
+	}
+	IEnumerator LoadImage(int imgNum)
+	{
+		int indexNum = getImageIndex (imgNum);
+		string path = getPath (indexNum);
+		string key = getKey (indexNum);
+		// The encrypted file is stored with a .jpg extension and read via WWW because streaming
+		// assets on Android sit inside the package.
+		WWW www = new WWW(path +".jpg");
+		yield return www;
+		Texture2D texture = new Texture2D(1,1);
+		// LoadImage resizes the 1x1 placeholder to the decrypted picture.
+		texture.LoadImage(pg.AESDecrypt128(www.bytes,key));
+		img_Model = texture;
+		isFinishImageLoad = true;
+	}
+	void LoadImageEditor(int imgNum){
+		int indexNum = getImageIndex (imgNum);
+		string path = getPath (indexNum);
+		string key = getKey (indexNum);
+		Texture2D texture = new Texture2D(1,1);
+		FileStream fs = new FileStream(path +".jpg", FileMode.Open, FileAccess.ReadWrite);
+		byte[] bytes = new byte[fs.Length];
+		fs.Read (bytes, 0, (int)fs.Length);
+		texture.LoadImage (pg.AESDecrypt128 (bytes, key));
+		img_Model = texture;
+		isFinishImageLoad = true;
+	}
+	string getKey(int indexNum){
+		string encrypted = csImageIndexMapKeyForClient.KEY_FILE_MAP[indexNum];
+		return encrypted;
+	}
+	string getPath(int indexNum){
+		string indexInt32 = csImageIndexMapIndexForClient.INDEX_FILE_MAP[indexNum]; 
+		string path_int32 = Convert.ToString (GalvelioAESDecryption.Base36Decode(indexInt32.Substring(1))); 
+		string path = Path.Combine (Application.streamingAssetsPath, path_int32);
+		return path;
+	}
+	/// <summary>
+	/// Gallery pictures follow the profile entries, so picNum 0 maps to index 10.
+	/// </summary>
+	public static int getImageIndex(int index){
+		return COUNT_PROFILE_IMAGE + index;
+	}
+}
