@@ -644,7 +644,7 @@ public class csGameManager : MonoBehaviour {
 			RenderSettings.ambientLight = Color.gray;
 			// While the popup is open, stageStartTime is moved forward every frame so that elapsed
 			// time stays at restTime. When play resumes, the clock picks up where it stopped.
-			stageStartTime = (int)Time.time - restTime;
+			stageStartTime = Time.time - restTime;
 
 			isWait = true;
 
@@ -699,7 +699,7 @@ public class csGameManager : MonoBehaviour {
 				// Every picCount pictures the stage goes up and the time limit gets a bonus. With
 				// picCount 9 and stageTime 30, each clear takes off 1 second. The ninth clear
 				// instead gives -1 + 24.
-				if ((picNum + 1) % picCount == 0) {
+				if (picNum % picCount == 0) {
 					stageTime += picCount + 15;
 					stageNum ++;
 				}

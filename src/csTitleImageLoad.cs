@@ -20,7 +20,7 @@ public class csTitleImageLoad : MonoBehaviour {
 	}
 	void Start () {
 		isFinishImageLoad = false;
-			StartCoroutine(LoadImage(PlayerPrefs.GetInt("picNum",0)));
+			StartCoroutine(LoadImage(PlayerPrefs.GetInt("picNum",0) % COUNT_GALLERY_IMAGE));
 	}
 	
 	void Update () {
