@@ -12,8 +12,9 @@ public class GameTests {
 	readonly StringWriter output = new StringWriter();
 
 	public GameTests() {
-		Player.prefsFile = Path.Combine(Path.GetTempPath(), "picture-puzzle-tests", "prefs");
+		Player.prefsFile = Path.Combine(Path.GetTempPath(), "picture-puzzle-tests.prefs");
 		File.Delete(Player.prefsFile);
+		csGameManager.img_nextModel = null;
 		Console.SetOut(output);
 		Player.Start();
 	}
