@@ -52,7 +52,11 @@ class GalvelioAESDecryption {
         MemoryStream msDecrypt = new System.IO.MemoryStream(xBuff);
         CryptoStream csDecrypt = new CryptoStream(msDecrypt, decrypto, CryptoStreamMode.Read);
         byte[] fromEncrypt = new byte[xBuff.Length];
-        int iNoBytes = csDecrypt.Read(fromEncrypt, 0, fromEncrypt.Length); //(*복호화 된 바이트 길이는 리턴값으로 출력*)
+        int iNoBytes = 0, iRead; //(*복호화 된 바이트 길이는 리턴값으로 출력*)
+        while ((iRead = csDecrypt.Read(fromEncrypt, iNoBytes, fromEncrypt.Length - iNoBytes)) > 0) {
+            iNoBytes += iRead;
+        }
+        Array.Resize(ref fromEncrypt, iNoBytes);
 
         msDecrypt.Close();
         csDecrypt.Close();

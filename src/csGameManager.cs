@@ -164,6 +164,7 @@ public class csGameManager : MonoBehaviour {
 				adBackground.SetPixel(j, i, pixelColor);
 			}
 		}
+		adBackground.Apply();
 	}
 	
 	void Start () {
@@ -204,12 +205,13 @@ public class csGameManager : MonoBehaviour {
 
 		// Leaving the scene from the clear popup counts the picture as done, just as Next Stage
 		// would. Example with picCount 9: picNum 8 is saved as 9. Since 9 % 9 == 0, stageNum goes
-		// up and stageTime changes by -1 + 24.
+		// up (stage 6 is the last) and stageTime changes by -1 + 24.
 		if (isStageFinish) {
 			PlayerPrefs.SetInt("picNum", (picNum + 1));
+			PlayerPrefs.SetInt("stageNum", stageNum);
 			stageTime -= 1;
 			if ((picNum + 1) % picCount == 0) {
-				PlayerPrefs.SetInt("stageNum", (stageNum + 1));
+				PlayerPrefs.SetInt("stageNum", Mathf.Min(stageNum + 1, arPicCountX.Length - 1));
 				stageTime += picCount + 15;
 			}
 		} else {
@@ -297,6 +299,7 @@ public class csGameManager : MonoBehaviour {
 		FileStream fs = new FileStream(path+ ".jpg", FileMode.Open, FileAccess.ReadWrite);
 		byte[] encryptedImage = new byte[fs.Length];
 		fs.Read(encryptedImage,0,(int)fs.Length);
+		fs.Close();
 		
 		texture.LoadImage (pg.AESDecrypt128(encryptedImage, key));
 		
@@ -696,12 +699,12 @@ public class csGameManager : MonoBehaviour {
 				DeleteTiles();
 				picNum++;
 				stageTime --; 
-				// Every picCount pictures the stage goes up and the time limit gets a bonus. With
-				// picCount 9 and stageTime 30, each clear takes off 1 second. The ninth clear
-				// instead gives -1 + 24.
+				// Every picCount pictures the stage goes up (stage 6 is the last) and the time limit
+				// gets a bonus. With picCount 9 and stageTime 30, each clear takes off 1 second. The
+				// ninth clear instead gives -1 + 24.
 				if (picNum % picCount == 0) {
 					stageTime += picCount + 15;
-					stageNum ++;
+					stageNum = Mathf.Min(stageNum + 1, arPicCountX.Length - 1);
 				}
 
 				// The time limit never drops below 15 seconds after a clear.

@@ -31,7 +31,7 @@ public class csGameTitle : MonoBehaviour {
 	
 	/// <summary>
 	/// Called from the Android side with the locale string; every texture is loaded here, so OnGUI
-	/// reads a null background until this has run.
+	/// draws nothing until this has run.
 	/// </summary>
 	public void AndroidGetLocaleLanguage(string arg){
 		LocaleStr = arg;
@@ -68,6 +68,9 @@ public class csGameTitle : MonoBehaviour {
 	void OnGUI() {
 		float screenWidth = Screen.width;
 		float screenHeight = Screen.height;
+		if (_gameStart.normal.background == null) {
+			return;
+		}
 		// Positions use a 0..1000 grid of the screen, while button size scales from a 720x1280
 		// design; on a 1080x1920 screen 310 maps to x=334.8.
 		float baseScreenValueWidth = screenWidth / 1000f;

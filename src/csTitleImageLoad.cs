@@ -48,6 +48,7 @@ public class csTitleImageLoad : MonoBehaviour {
 		FileStream fs = new FileStream(path +".jpg", FileMode.Open, FileAccess.ReadWrite);
 		byte[] bytes = new byte[fs.Length];
 		fs.Read (bytes, 0, (int)fs.Length);
+		fs.Close();
 		texture.LoadImage (pg.AESDecrypt128 (bytes, key));
 		img_Model = texture;
 		isFinishImageLoad = true;

@@ -79,6 +79,9 @@ public class GameTests {
 
 	[Fact]
 	public void TitleShowsItsBackgroundAndFourButtons() {
+		// A GUI pass before Android has answered with the locale, as on the first frames.
+		Engine.objects.First(o => o.name == "GameTitle").SendMessage("OnGUI", SendMessageOptions.DontRequireReceiver);
+		Assert.DoesNotContain("Exception", Output);
 		Run("wait 0.1");
 		Assert.True(Drawn("draw main"));
 		foreach (string button in new[] { "GameStart", "Gallery", "apps", "my" }) {
@@ -251,9 +254,19 @@ public class GameTests {
 		Run("wait 0.5");
 		Assert.True(Drawn("button STAGE 2-1"));
 		Assert.Equal(12, TileTags().Length);
-		Run("back");
+		Solve();
 		Tap("button exit");
-		Assert.Equal(53, PlayerPrefs.GetFloat("stageTime", 0));
+		Assert.Equal(52, PlayerPrefs.GetFloat("stageTime", 0));
+		Assert.Equal(2, PlayerPrefs.GetInt("stageNum", 0));
+		// Stage 6 is the last: its ninth picture leads to another stage 6 board.
+		PlayerPrefs.SetInt("stageNum", 6);
+		StartWith("picNum", 53);
+		OpenGame();
+		Solve();
+		Tap("button next_stage");
+		Run("wait 0.5");
+		Assert.True(Drawn("button STAGE 6-1"));
+		Assert.Equal(30, TileTags().Length);
 	}
 
 	[Fact]
@@ -302,6 +315,7 @@ public class GameTests {
 		string file = Path.Combine(Application.streamingAssetsPath, GalvelioAESDecryption.Base36Decode(csImageIndexMapIndexForClient.INDEX_FILE_MAP[10].Substring(1)) + ".jpg");
 		byte[] image = new GalvelioAESDecryption("3456789012").AESDecrypt128(File.ReadAllBytes(file), csImageIndexMapKeyForClient.KEY_FILE_MAP[10]);
 		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, image.Take(4));
+		Assert.Equal(new byte[] { (byte)'I', (byte)'E', (byte)'N', (byte)'D', 0xAE, 0x42, 0x60, 0x82 }, image.Skip(image.Length - 8));
 		Assert.Equal(1295, GalvelioAESDecryption.Base36Decode("zz"));
 		Assert.Equal(-1, GalvelioAESDecryption.Base36Decode("z-"));
 	}

@@ -273,6 +273,12 @@ namespace UnityEngine {
 		}
 
 		/// <summary>
+		/// Uploads the pixels to the graphics card; there is none here.
+		/// </summary>
+		public void Apply() {
+		}
+
+		/// <summary>
 		/// Takes the size of a PNG or JPEG image; false when the bytes are none.
 		/// </summary>
 		public bool LoadImage(byte[] data) {
@@ -505,6 +511,10 @@ namespace UnityEngine {
 
 	public static class Mathf {
 		public const float Infinity = float.PositiveInfinity;
+
+		public static int Min(int a, int b) {
+			return Math.Min(a, b);
+		}
 	}
 
 	public struct Color {
