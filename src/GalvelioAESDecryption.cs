@@ -24,16 +24,16 @@ class GalvelioAESDecryption {
 
             int rgblen = rgb.Length;
             int ivCandlen = ivCand.Length;
-            int idxrgb = 2;
-            int idxivCand = 0;
-            while (idxivCand < rgblen) {
-                if (idxrgb >= ivCandlen) {
-                    idxrgb = idxrgb % ivCandlen;
+            int idxivCand = 2;
+            int idxrgb = 0;
+            while (idxrgb < rgblen) {
+                if (idxivCand >= ivCandlen) {
+                    idxivCand = idxivCand % ivCandlen;
                 }
-                int checklen = Math.Min(ivCandlen - idxrgb, rgblen - idxivCand);
-                Array.Copy(ivCand, idxrgb, rgb, idxivCand, checklen);
-                idxrgb += checklen;
+                int checklen = Math.Min(ivCandlen - idxivCand, rgblen - idxrgb);
+                Array.Copy(ivCand, idxivCand, rgb, idxrgb, checklen);
                 idxivCand += checklen;
+                idxrgb += checklen;
             }
         }
         RijndaelCipher.Mode = CipherMode.CBC;
@@ -47,11 +47,10 @@ class GalvelioAESDecryption {
 
         RijndaelCipher.Key = key;
 
-        byte[] xBuff = Input;
         ICryptoTransform decrypto = RijndaelCipher.CreateDecryptor();
-        MemoryStream msDecrypt = new System.IO.MemoryStream(xBuff);
+        MemoryStream msDecrypt = new MemoryStream(Input);
         CryptoStream csDecrypt = new CryptoStream(msDecrypt, decrypto, CryptoStreamMode.Read);
-        byte[] fromEncrypt = new byte[xBuff.Length];
+        byte[] fromEncrypt = new byte[Input.Length];
         int iNoBytes = 0, iRead; //(*복호화 된 바이트 길이는 리턴값으로 출력*)
         while ((iRead = csDecrypt.Read(fromEncrypt, iNoBytes, fromEncrypt.Length - iNoBytes)) > 0) {
             iNoBytes += iRead;
@@ -72,10 +71,10 @@ class GalvelioAESDecryption {
         for (int i = inputString.Length - 1; i >= 0; --i)
         {
             char c = inputString[i];
-            int pos = GalvelioAESDecryption.Clist.IndexOf(c);
+            int pos = Clist.IndexOf(c);
             if (pos > -1)
             {
-                result += pos * (long)Math.Pow(GalvelioAESDecryption.Clist.Length, idx);
+                result += pos * (long)Math.Pow(Clist.Length, idx);
             } else {
                 return -1;
             }
@@ -89,10 +88,10 @@ class GalvelioAESDecryption {
         StringBuilder sb = new StringBuilder();
         do
         {
-            sb.Append(GalvelioAESDecryption.Clistarr[inputNumber % (ulong)GalvelioAESDecryption.Clist.Length]);
-            inputNumber /= (ulong)GalvelioAESDecryption.Clist.Length;
+            sb.Append(Clistarr[inputNumber % (ulong)Clist.Length]);
+            inputNumber /= (ulong)Clist.Length;
         } while (inputNumber != 0);
-        return GalvelioAESDecryption.Reverse(sb.ToString());
+        return Reverse(sb.ToString());
     }
     public static String Reverse(String s) {
         char[] charArray = s.ToCharArray();
