@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using System.Collections;
 using UnityEngine;
 
@@ -66,7 +65,6 @@ public class csGameManager : MonoBehaviour {
 	private void Awake()
 	{
 		pg = new GalvelioAESDecryption ("3456789012");
-		img_Model = new Texture2D (1,1);
 		LocaleStr = csGameTitle.LocaleStr;
 		img_Model = csTitleImageLoad.img_Model;
 
@@ -146,10 +144,10 @@ public class csGameManager : MonoBehaviour {
 		_item_bg = Resources.Load ("Images/item_bg") as Texture;
 		_model_view = Resources.Load ("Images/model_view") as Texture;
 		_popup_box = Resources.Load ("Images/popup_box") as Texture;
-		_game_close_text = LoadTexture ("game_close_text") as Texture;
-		_game_clear_img =  LoadTexture ("game_clear_img") as Texture;
-		_game_over_img= LoadTexture ("game_over_img") as Texture;
-		_retry_game_text = LoadTexture("retry game_text") as Texture;
+		_game_close_text = LoadTexture ("game_close_text");
+		_game_clear_img =  LoadTexture ("game_clear_img");
+		_game_over_img= LoadTexture ("game_over_img");
+		_retry_game_text = LoadTexture("retry game_text");
 		_hit = Resources.Load ("Images/hit") as Texture;
 		_time_gauge = Resources.Load ("Images/time_gauge") as Texture;
 		
@@ -160,8 +158,7 @@ public class csGameManager : MonoBehaviour {
 		adBackground = new Texture2D(Screen.width,dataManager.getAdScreenHeight());
 		for(int i=0; i<adBackground.height; i++){
 			for(int j=0; j< adBackground.width; j++){
-				Color pixelColor = Color.black; 
-				adBackground.SetPixel(j, i, pixelColor);
+				adBackground.SetPixel(j, i, Color.black);
 			}
 		}
 		adBackground.Apply();
@@ -307,19 +304,16 @@ public class csGameManager : MonoBehaviour {
 	}
 	
 	string getKey(int indexNum){
-		string keyString = csImageIndexMapKeyForClient.KEY_FILE_MAP[indexNum];
-		return keyString;
+		return csImageIndexMapKeyForClient.KEY_FILE_MAP[indexNum];
 	}
 	
 	string getPath(int indexNum){
 		
-		string path = csImageIndexMapIndexForClient.INDEX_FILE_MAP[indexNum];
+		string mapEntry = csImageIndexMapIndexForClient.INDEX_FILE_MAP[indexNum];
 		// The map entry's first character is skipped. The rest is decoded to a number, and that
 		// number is the file name under StreamingAssets.
-		string subPath = Convert.ToString ( GalvelioAESDecryption.Base36Decode ( path.Substring (1) ) );
-		string assetPath = Path.Combine(Application.streamingAssetsPath, subPath);
-							
-		return assetPath;
+		string fileName = Convert.ToString ( GalvelioAESDecryption.Base36Decode ( mapEntry.Substring (1) ) );
+		return Path.Combine(Application.streamingAssetsPath, fileName);
 	}
 
 	/// <summary>
@@ -327,8 +321,7 @@ public class csGameManager : MonoBehaviour {
 	/// maps to entry 10.
 	/// </summary>
 	public static int getImageIndex(int index){
-		int startIndex = COUNT_PROFILE_IMAGE;
-		return startIndex + index;	
+		return COUNT_PROFILE_IMAGE + index;
 	}
 
 	void MakeStage () {
@@ -562,13 +555,13 @@ public class csGameManager : MonoBehaviour {
 		float screenX = Screen.width;
 		float screenY = Screen.height;
 
-		float screenPerX = (float)screenX / 1000;
-		float screenPerY = (float)screenY / 1000;
+		float screenPerX = screenX / 1000;
+		float screenPerY = screenY / 1000;
 
 		// The layout is designed for a 720 x 1280 screen. Image sizes are scaled to the current
 		// screen and halved. Positions are given in thousandths of the screen.
-		float imageWidthRatio = (float)screenX / 720;
-		float imageHeightRatio = (float)screenY / 1280;
+		float imageWidthRatio = screenX / 720;
+		float imageHeightRatio = screenY / 1280;
 
 		float cancelImgW = _cancel.normal.background.width * imageWidthRatio / 2;
 		float cancelImgH = _cancel.normal.background.height * imageHeightRatio / 2;
@@ -766,7 +759,7 @@ public class csGameManager : MonoBehaviour {
 		
 		// The gauge shrinks as time passes. It is green from half the time left, orange down to
 		// 20%, and red below that.
-		float timePer = (float)1 - (restTime/stageTime);
+		float timePer = 1 - (restTime/stageTime);
 
 		GUI.DrawTexture(new Rect(screenPerX*500 - timeImgW, screenPerY*180 - timeImgH, timeImgW * 2, timeImgH * 2), _time_gauge);
 		if (timePer >= 0.5) {
@@ -797,13 +790,6 @@ public class csGameManager : MonoBehaviour {
 	/// </summary>
 	public void getModelName(String name) {
 		
-		byte[] Strbytes = Encoding.UTF8.GetBytes(name);
-		String encodedStr = Convert.ToBase64String(Strbytes);
-		
-		byte[] encodedBytes = Convert.FromBase64String(encodedStr);
-		String decodedStr = Encoding.UTF8.GetString(encodedBytes);
-
-		modelName = decodedStr;
 		modelName = name;
 	}
 

@@ -54,14 +54,12 @@ public class csTitleImageLoad : MonoBehaviour {
 		isFinishImageLoad = true;
 	}
 	string getKey(int indexNum){
-		string encrypted = csImageIndexMapKeyForClient.KEY_FILE_MAP[indexNum];
-		return encrypted;
+		return csImageIndexMapKeyForClient.KEY_FILE_MAP[indexNum];
 	}
 	string getPath(int indexNum){
-		string indexInt32 = csImageIndexMapIndexForClient.INDEX_FILE_MAP[indexNum]; 
-		string path_int32 = Convert.ToString (GalvelioAESDecryption.Base36Decode(indexInt32.Substring(1))); 
-		string path = Path.Combine (Application.streamingAssetsPath, path_int32);
-		return path;
+		string mapEntry = csImageIndexMapIndexForClient.INDEX_FILE_MAP[indexNum]; 
+		string fileName = Convert.ToString (GalvelioAESDecryption.Base36Decode(mapEntry.Substring(1))); 
+		return Path.Combine (Application.streamingAssetsPath, fileName);
 	}
 	/// <summary>
 	/// Gallery pictures follow the profile entries, so picNum 0 maps to index 10.
