@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class csGameManager : MonoBehaviour {
 
-	private GalvelioAESDecryption pg;
+	private GalvelioAESDecryption decryption;
 
 	public const int COUNT_PROFILE_IMAGE = 10;
 	public const int COUNT_GALLERY_IMAGE = 39;
@@ -40,7 +40,7 @@ public class csGameManager : MonoBehaviour {
 	private String modelName;
 
 	float stageStartTime;
-	float restTime;
+	float elapsedTime;
 	float stageTime;
 
 	public static bool isWait = false;
@@ -64,7 +64,7 @@ public class csGameManager : MonoBehaviour {
 
 	private void Awake()
 	{
-		pg = new GalvelioAESDecryption ("3456789012");
+		decryption = new GalvelioAESDecryption ("3456789012");
 		LocaleStr = csGameTitle.LocaleStr;
 		img_Model = csTitleImageLoad.img_Model;
 
@@ -176,7 +176,7 @@ public class csGameManager : MonoBehaviour {
 		pos2 = 0;
 
 		stageStartTime = Time.time;
-		restTime = 0;
+		elapsedTime = 0;
 
 		stageNum = PlayerPrefs.GetInt ("stageNum", 1);
 		picNum = PlayerPrefs.GetInt ("picNum", 0);
@@ -261,9 +261,9 @@ public class csGameManager : MonoBehaviour {
 		// The clock runs only while no popup is open. FailStage sets isStageFail, which stops a
 		// second FAIL on the following frames.
 		if (!isPushBackKey && !isStageFinish) {
-			restTime = Time.time - stageStartTime;
-			if (restTime >= stageTime && !isStageFail) {
-				restTime = stageTime;
+			elapsedTime = Time.time - stageStartTime;
+			if (elapsedTime >= stageTime && !isStageFail) {
+				elapsedTime = stageTime;
 				state = STATE.FAIL;
 			}
 		}
@@ -281,7 +281,7 @@ public class csGameManager : MonoBehaviour {
 		yield return www;
 				
 		Texture2D texture = new Texture2D (1, 1);
-		texture.LoadImage (pg.AESDecrypt128 (www.bytes, key));
+		texture.LoadImage (decryption.AESDecrypt128 (www.bytes, key));
 		img_nextModel = texture;
 	}
 
@@ -298,7 +298,7 @@ public class csGameManager : MonoBehaviour {
 		fs.Read(encryptedImage,0,(int)fs.Length);
 		fs.Close();
 		
-		texture.LoadImage (pg.AESDecrypt128(encryptedImage, key));
+		texture.LoadImage (decryption.AESDecrypt128(encryptedImage, key));
 		
 		img_Model = texture;
 	}
@@ -334,7 +334,7 @@ public class csGameManager : MonoBehaviour {
 		StartCoroutine (NextLoadImage ((picNum + 1) % COUNT_GALLERY_IMAGE));
 
 		stageStartTime = Time.time;
-		restTime = 0;
+		elapsedTime = 0;
 		
 		cardNum = -1;
 		lastNum = -1;
@@ -532,7 +532,7 @@ public class csGameManager : MonoBehaviour {
 
 		csLocaleManager._plugins.Call("gameOverSound", new object[] {"start"});
 
-		restTime = stageTime;
+		elapsedTime = stageTime;
 		
 		isStageFail = true;
 	}
@@ -638,9 +638,9 @@ public class csGameManager : MonoBehaviour {
 		if(isPushBackKey) {
 
 			RenderSettings.ambientLight = Color.gray;
-			// While the popup is open, stageStartTime is moved forward every frame so that elapsed
-			// time stays at restTime. When play resumes, the clock picks up where it stopped.
-			stageStartTime = Time.time - restTime;
+			// While the popup is open, stageStartTime is moved forward every frame so that
+			// elapsedTime does not grow. When play resumes, the clock picks up where it stopped.
+			stageStartTime = Time.time - elapsedTime;
 
 			isWait = true;
 
@@ -707,7 +707,7 @@ public class csGameManager : MonoBehaviour {
 
 				cardHitCnt = 0;
 
-				restTime = 0;
+				elapsedTime = 0;
 
 				state = STATE.START;
 				
@@ -745,7 +745,7 @@ public class csGameManager : MonoBehaviour {
 				
 				cardHitCnt = 0;
 				stageStartTime = Time.time;
-				restTime = 0;
+				elapsedTime = 0;
 
 				state = STATE.START;
 
@@ -759,7 +759,7 @@ public class csGameManager : MonoBehaviour {
 		
 		// The gauge shrinks as time passes. It is green from half the time left, orange down to
 		// 20%, and red below that.
-		float timePer = 1 - (restTime/stageTime);
+		float timePer = 1 - (elapsedTime/stageTime);
 
 		GUI.DrawTexture(new Rect(screenPerX*500 - timeImgW, screenPerY*180 - timeImgH, timeImgW * 2, timeImgH * 2), _time_gauge);
 		if (timePer >= 0.5) {

@@ -58,20 +58,20 @@ public class csTile : MonoBehaviour {
 		}
 		
 		//  타일수 - 좌우(가로) 타일수
-		int countX = tileNum % csGameManager.countX;
+		int tileX = tileNum % csGameManager.countX;
 		
 		
 		//  타일수 - 상하(세로) 타일수
-		int countZ = tileNum / csGameManager.countX;
+		int tileZ = tileNum / csGameManager.countX;
 		
 		/// -------UV값을 계산한다 --
 		float shiftX = (float)1 / csGameManager.countX;
 		float shiftZ = (float)1 / csGameManager.countZ;
 		
-		float u = shiftX * countX;
+		float u = shiftX * tileX;
 		// Texture v grows upward while rows count down from the top, so row 0 of a 4-row grid gets
 		// v = 1 - 0 - 0.25 = 0.75.
-		float v = 1 - shiftZ * countZ - shiftZ;
+		float v = 1 - shiftZ * tileZ - shiftZ;
 		
 		// Retags the tile so the next tap and ChangeTile read the number of the piece now shown.
 		this.gameObject.tag = "TILE" + tileNum;

@@ -10,13 +10,13 @@ public class csTitleImageLoad : MonoBehaviour {
 	public const int COUNT_GALLERY_IMAGE = 39;
 	public const int COUNT_THUMBNAIL_IMAGE = 39;
 	
-	private GalvelioAESDecryption pg;
+	private GalvelioAESDecryption decryption;
 	/// <summary>
 	/// Survives scene loads so img_Model and isFinishImageLoad are still set when GameMain starts.
 	/// </summary>
 	void Awake(){
 		DontDestroyOnLoad (transform.gameObject);
-		pg = new GalvelioAESDecryption ("3456789012");
+		decryption = new GalvelioAESDecryption ("3456789012");
 	}
 	void Start () {
 		isFinishImageLoad = false;
@@ -36,7 +36,7 @@ public class csTitleImageLoad : MonoBehaviour {
 		yield return www;
 		Texture2D texture = new Texture2D(1,1);
 		// LoadImage resizes the 1x1 placeholder to the decrypted picture.
-		texture.LoadImage(pg.AESDecrypt128(www.bytes,key));
+		texture.LoadImage(decryption.AESDecrypt128(www.bytes,key));
 		img_Model = texture;
 		isFinishImageLoad = true;
 	}
@@ -49,7 +49,7 @@ public class csTitleImageLoad : MonoBehaviour {
 		byte[] bytes = new byte[fs.Length];
 		fs.Read (bytes, 0, (int)fs.Length);
 		fs.Close();
-		texture.LoadImage (pg.AESDecrypt128 (bytes, key));
+		texture.LoadImage (decryption.AESDecrypt128 (bytes, key));
 		img_Model = texture;
 		isFinishImageLoad = true;
 	}
